@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 
@@ -125,7 +124,6 @@ namespace Talrerex
             using (Graphics gfx = Graphics.FromImage(Result))
             {
                 gfx.Clear(color);
-                gfx.CompositingMode = CompositingMode.SourceCopy;
                 gfx.DrawImage(bmp, margin, margin, bmp.Width, bmp.Height);
             }
             return Result;

@@ -144,6 +144,7 @@ namespace Talrerex
             this.bwFlickr.WorkerReportsProgress = true;
 
             timer.Tick += new EventHandler(timer_Tick);
+            timer.Interval = TimeSpan.FromSeconds(10);
         }
 
         /// <summary>
@@ -639,6 +640,7 @@ namespace Talrerex
             this.imgPreview.Opacity = 0.5;
             this.imgProgress.Visibility = System.Windows.Visibility.Visible;
             this.pnlBorder.IsEnabled = false;
+            this.timer.Stop();
             if (Status != null)
             {
                 this.lblProgress.Content = Status;
@@ -687,6 +689,9 @@ namespace Talrerex
                     w.ShowDialog();
                 }
             }
+
+            // The status and its link stay for the timer's interval, counted after the dialog.
+            this.timer.Start();
 
 
         }
@@ -867,7 +872,7 @@ namespace Talrerex
             if (this.pnlEffectsList.Margin.Left != 0)
             {
                 ThicknessAnimation thkAnim = new ThicknessAnimation();
-                thkAnim.From = this.pnlEffects.Margin;
+                thkAnim.From = this.pnlEffectsList.Margin;
                 thkAnim.To = new Thickness(0);
                 thkAnim.Duration = new Duration(TimeSpan.FromSeconds(1));
 
