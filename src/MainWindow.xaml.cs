@@ -343,18 +343,22 @@ namespace Talrerex
 
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(System.IntPtr hObject);
+
         /// <summary>
         /// Converts a GDI+ bitmap to a WPF source and rotates it by the current Rotate value. Any
         /// caller therefore gets a preview that is already rotated.
         /// </summary>
         private BitmapSource GetBitmapSource(System.Drawing.Bitmap bmp)
         {
-            // GetHbitmap creates a GDI handle for each call, and nothing in this method releases
-            // it.
+            // GetHbitmap creates a GDI handle for each call. The WPF source copies its pixels, so
+            // the handle is released at once.
             System.IntPtr hbitmap = bmp.GetHbitmap();
             BitmapSource bitmapSource =
                 System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hbitmap, System.IntPtr.Zero,
                 Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(bmp.Width, bmp.Height));
+            DeleteObject(hbitmap);
 
             // A TransformedBitmap is needed only for a non-zero angle. Rotate is never negative.
             if (this.Rotate > 0)
