@@ -22,7 +22,7 @@ namespace Talrerex
         /// <summary>
         /// POSTs values and files to url as one multipart/form-data request and returns the
         /// response body, or an empty array when the request failed (no answer or an error
-        /// status): the posting workers have no catch of their own.
+        /// status).
         /// </summary>
         public static byte[] UploadFiles(string url, UploadFile[] files, NameValueCollection values)
         {

@@ -1047,45 +1047,56 @@ namespace Talrerex
 
             if (this.PicID == 0)
             {
-                System.Drawing.Bitmap UploadBitmap = this.GetImageForUpload();
-                if (UploadBitmap != null)
+                string TempFile = null;
+                try
                 {
-                    // GetTempFileName creates an empty .tmp file. The .jpg path is a different
-                    // file, written by Save.
-                    string TempFile = System.IO.Path.GetTempFileName();
-                    TempFile = TempFile.Replace(".tmp", ".jpg");
-
-                    UploadBitmap.Save(TempFile, System.Drawing.Imaging.ImageFormat.Jpeg);
-                    UploadBitmap.Dispose();
-
-                    //TempFile points to a saved temp file, upload this file to the server
-
-                    if (System.IO.File.Exists(TempFile))
+                    System.Drawing.Bitmap UploadBitmap = this.GetImageForUpload();
+                    if (UploadBitmap != null)
                     {
+                        // GetTempFileName creates an empty .tmp file. The .jpg path is a different
+                        // file, written by Save.
+                        TempFile = System.IO.Path.GetTempFileName();
+                        TempFile = TempFile.Replace(".tmp", ".jpg");
 
-                        using (System.IO.Stream fs = System.IO.File.Open(TempFile, System.IO.FileMode.Open))
+                        UploadBitmap.Save(TempFile, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        UploadBitmap.Dispose();
+
+                        //TempFile points to a saved temp file, upload this file to the server
+
+                        if (System.IO.File.Exists(TempFile))
                         {
 
-                            UploadFile img = new UploadFile();
-                            img.Name = "source";
-                            img.Filename = "upload.jpg";
-                            img.ContentType = "image/jpeg";
-                            img.Stream = fs;
+                            using (System.IO.Stream fs = System.IO.File.Open(TempFile, System.IO.FileMode.Open))
+                            {
 
-                            UploadFile[] uploadFiles = new UploadFile[] { };
-                            uploadFiles = new UploadFile[] { img };
+                                UploadFile img = new UploadFile();
+                                img.Name = "source";
+                                img.Filename = "upload.jpg";
+                                img.ContentType = "image/jpeg";
+                                img.Stream = fs;
 
-                            byte[] result = Common.UploadFiles(url, uploadFiles, QueryString);
+                                UploadFile[] uploadFiles = new UploadFile[] { };
+                                uploadFiles = new UploadFile[] { img };
 
-                            ResultPage = Encoding.Default.GetString(result);
-                            img.Stream.Close();
+                                byte[] result = Common.UploadFiles(url, uploadFiles, QueryString);
+
+                                ResultPage = Encoding.Default.GetString(result);
+                                img.Stream.Close();
+                            }
+
+                            // Deleted only after the upload stream closes, so the file is no longer
+                            // open when it is removed.
+                            System.IO.File.Delete(TempFile);
                         }
 
-                        // Deleted only after the upload stream closes, so the file is no longer
-                        // open when it is removed.
-                        System.IO.File.Delete(TempFile);
                     }
-
+                }
+                catch
+                {
+                    // A failed render, write or upload counts as no reply, and the .jpg is removed.
+                    ResultPage = "";
+                    if (TempFile != null)
+                        System.IO.File.Delete(TempFile);
                 }
             }
             else
@@ -1605,7 +1616,15 @@ namespace Talrerex
 
         private void bwEmailWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            this.PostByEmail(e.Argument);
+            try
+            {
+                this.PostByEmail(e.Argument);
+            }
+            catch
+            {
+                // A failed render or write of the image reports failure, as a failed upload does.
+                this.bwEmailWorker.ReportProgress(0);
+            }
         }
 
         private void bwEmailWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
