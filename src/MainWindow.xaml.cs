@@ -939,11 +939,13 @@ namespace Talrerex
                         bw.URL = "https://www.facebook.com/dialog/oauth/?client_id=YOUR_FACEBOOK_APP_ID&redirect_uri=http%3a%2f%2fphotoshare.example%2ffb.aspx&display=popup&scope=email,publish_stream&state=" + this.UserGuid;
                         if (bw.ShowDialog() == true)
                         {
-                            // If the recheck does not return 1, no worker starts and the progress
-                            // state stays active.
+                            // If the recheck does not return 1, no worker starts, so the busy
+                            // state ends here.
                             int NewCheckStatus = this.CheckFBAuthStatus();
                             if (NewCheckStatus == 1)
                                 this.bwFacebook.RunWorkerAsync(); //Post now
+                            else
+                                this.StopProgress("Failed to post photo to Facebook");
                         }
                         else
                         {
@@ -1195,6 +1197,8 @@ namespace Talrerex
                             int NewCheckStatus = this.CheckTwitterAuthStatus();
                             if (NewCheckStatus == 1)
                                 this.bwTwitter.RunWorkerAsync(); //Post now
+                            else
+                                this.StopProgress("Failed to post photo to Twitter");
                         }
                         else
                         {
@@ -1331,6 +1335,8 @@ namespace Talrerex
                             int NewCheckStatus = this.CheckFlickAuthStatus();
                             if (NewCheckStatus == 1)
                                 this.bwFlickr.RunWorkerAsync(); //Post now
+                            else
+                                this.StopProgress("Failed to post photo to Flickr");
                         }
                         else
                         {
