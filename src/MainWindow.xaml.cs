@@ -76,7 +76,7 @@ namespace Talrerex
         /// <summary>
         /// Server-side id of the last uploaded picture. 0 means the next post must upload the image
         /// file. Any other value means the server already holds it, so only form values are sent.
-        /// Loading a photo and every call to ApplyFilter set it back to 0.
+        /// Loading a photo, rotating it and every call to ApplyFilter set it back to 0.
         /// </summary>
         private int PicID = 0;
         /// <summary>
@@ -615,6 +615,8 @@ namespace Talrerex
 
             if (this.Rotate == 360)
                 this.Rotate = 0;
+            // The server's copy keeps the old rotation, so the next post uploads the image again.
+            this.PicID = 0;
 
             TransformedBitmap trebmp = new TransformedBitmap();
             trebmp.BeginInit();
