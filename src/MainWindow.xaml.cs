@@ -611,6 +611,10 @@ namespace Talrerex
         /// </summary>
         private void brdRotate_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            // The button can be clicked while still transparent, before any photo is loaded.
+            if (this.OriginalBitmap == null)
+                return;
+
             this.Rotate = this.Rotate + 90;
 
             if (this.Rotate == 360)
@@ -1433,6 +1437,10 @@ namespace Talrerex
 
         private void bwEmail_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            // The button can be clicked while still transparent, before any photo is loaded.
+            if (this.OriginalBitmap == null)
+                return;
+
             this.HideMessageBOX();
 
             //Ask email and name
