@@ -218,9 +218,21 @@ namespace Talrerex
         private void LoadPhoto(string PhotoPath)
         {
             
+            System.Drawing.Image SourceImage;
+            try
+            {
+                SourceImage = System.Drawing.Image.FromFile(PhotoPath);
+            }
+            catch (Exception)
+            {
+                // A corrupt or unreadable file leaves the current photo as it is.
+                System.Windows.MessageBox.Show("Photo could not be opened!", "Talrerex", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+
             // The using block releases the file handle after the resized copy is taken. The copy
             // does not depend on the source image.
-            using (System.Drawing.Image bmp = System.Drawing.Image.FromFile(PhotoPath))
+            using (System.Drawing.Image bmp = SourceImage)
             {
 
                 int NewWidth = 0; int NewHeight = 0;
