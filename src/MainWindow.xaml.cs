@@ -1073,9 +1073,10 @@ namespace Talrerex
                     System.Drawing.Bitmap UploadBitmap = this.GetImageForUpload();
                     if (UploadBitmap != null)
                     {
-                        // GetTempFileName creates an empty .tmp file. The .jpg path is a different
-                        // file, written by Save.
+                        // GetTempFileName creates an empty .tmp file, removed at once. The .jpg path
+                        // is a different file, written by Save.
                         TempFile = System.IO.Path.GetTempFileName();
+                        System.IO.File.Delete(TempFile);
                         TempFile = TempFile.Replace(".tmp", ".jpg");
 
                         UploadBitmap.Save(TempFile, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -1564,6 +1565,7 @@ namespace Talrerex
                 if (UploadBitmap != null)
                 {
                     string TempFile = System.IO.Path.GetTempFileName();
+                    System.IO.File.Delete(TempFile);
                     TempFile = TempFile.Replace(".tmp", ".jpg");
 
                     UploadBitmap.Save(TempFile, System.Drawing.Imaging.ImageFormat.Jpeg);
