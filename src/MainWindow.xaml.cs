@@ -240,7 +240,8 @@ namespace Talrerex
                 // scaled down.
                 if (bmp.Width > 800 || bmp.Height > 600)
                 {
-                    if (bmp.Width > bmp.Height)
+                    // The side that overshoots 800x600 by the larger ratio is the one capped.
+                    if (bmp.Width * 600 > bmp.Height * 800)
                     {
                         NewWidth = 800;
                         NewHeight = (NewWidth * bmp.Height) / bmp.Width;
