@@ -1423,8 +1423,11 @@ namespace Talrerex
                     this.lblCharsLeft.Visibility = System.Windows.Visibility.Hidden;
                     NewWidth = 190;
 
-                    if (string.IsNullOrEmpty(this.txtTitle.Text.Trim()))
-                        this.txtTitle.Text = System.IO.Path.GetFileNameWithoutExtension(this.LoadedImage);
+                    // The box shows the title that is sent: the one kept for this photo, or its
+                    // file name when the Facebook or Twitter box has cleared it.
+                    if (string.IsNullOrEmpty(this.FlickrTitle))
+                        this.FlickrTitle = System.IO.Path.GetFileNameWithoutExtension(this.LoadedImage);
+                    this.txtTitle.Text = this.FlickrTitle;
 
                     this.txtTitle.Focus();
                 }
