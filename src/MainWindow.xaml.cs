@@ -105,7 +105,7 @@ namespace Talrerex
         /// Natural width of the whole top toolbar, measured once on load. It decides whether the
         /// filter list needs the scroll arrows.
         /// </summary>
-        private double EffectsWIdth;
+        private double EffectsWidth;
         /// <summary>
         /// How far the filter list reaches past the visible scroller, in device-independent pixels.
         /// </summary>
@@ -157,7 +157,7 @@ namespace Talrerex
                 this.StopProgress("Failed to post photo to Facebook");
             else if (e.ProgressPercentage == 100)
             {
-                HideMessageBOX();
+                this.HideMessageBox();
                 this.StopProgress("Photo posted to Facebook", true);
             }
         }
@@ -168,14 +168,14 @@ namespace Talrerex
                 this.StopProgress("Failed to post photo to Twitter");
             else if (e.ProgressPercentage == 100)
             {
-                this.HideMessageBOX();
+                this.HideMessageBox();
                 this.StopProgress("Photo posted to Twitter", true);
             }
         }
 
         private void bwFacebook_DoWork(object sender, DoWorkEventArgs e)
         {
-            this.PosttoFB();
+            this.PostToFB();
         }
 
         /// <summary>
@@ -725,7 +725,7 @@ namespace Talrerex
         {
             // StatusURL and URLText are cleared so that StopProgress does not show a link left
             // over from an earlier post.
-            this.HideMessageBOX();
+            this.HideMessageBox();
             this.StatusURL = "";
             this.URLText = "";
 
@@ -874,7 +874,7 @@ namespace Talrerex
         /// </summary>
         private void SetScrollerWidth()
         {
-            if (this.EffectsWIdth > this.ActualWidth)
+            if (this.EffectsWidth > this.ActualWidth)
             {
                 this.pnlScroller.Width = this.ActualWidth - this.pnlInput.ActualWidth - 50;
                 this.HiddenWidth = this.pnlEffectsList.ActualWidth - this.pnlScroller.Width;
@@ -921,7 +921,7 @@ namespace Talrerex
 
             // Measured before any sizing is applied, so the value reflects the natural toolbar
             // width.
-            this.EffectsWIdth = this.pnlEffects.ActualWidth;
+            this.EffectsWidth = this.pnlEffects.ActualWidth;
             this.SetScrollerWidth();
 
         }
@@ -1032,7 +1032,7 @@ namespace Talrerex
             }
         }
 
-        private int CheckFlickAuthStatus()
+        private int CheckFlickrAuthStatus()
         {
             using (WebClient wc = new WebClient())
             {
@@ -1142,7 +1142,7 @@ namespace Talrerex
            
         }
 
-        private void PosttoFB()
+        private void PostToFB()
         {
             int TempSelectedFilter = (int)this.SelectedFilter;
 
@@ -1339,7 +1339,7 @@ namespace Talrerex
         {
             this.StartProgress("Posting to Flickr");
 
-            int CheckStatus = this.CheckFlickAuthStatus();
+            int CheckStatus = this.CheckFlickrAuthStatus();
 
             switch (CheckStatus)
             {
@@ -1352,7 +1352,7 @@ namespace Talrerex
                         bw.URL = "http://photoshare.example/Flickr.aspx?u=" + this.UserGuid;
                         if (bw.ShowDialog() == true)
                         {
-                            int NewCheckStatus = this.CheckFlickAuthStatus();
+                            int NewCheckStatus = this.CheckFlickrAuthStatus();
                             if (NewCheckStatus == 1)
                                 this.bwFlickr.RunWorkerAsync(); //Post now
                             else
@@ -1443,7 +1443,7 @@ namespace Talrerex
             }
         }
 
-        private void HideMessageBOX()
+        private void HideMessageBox()
         {
             DoubleAnimation anim = new DoubleAnimation();
             anim.From = this.pnlMessage.Height;
@@ -1458,7 +1458,7 @@ namespace Talrerex
             if (this.OriginalBitmap == null)
                 return;
 
-            this.HideMessageBOX();
+            this.HideMessageBox();
 
             //Ask email and name
             MessageWindow mw = new MessageWindow();
@@ -1675,7 +1675,7 @@ namespace Talrerex
                 this.StopProgress("Failed to post photo to Flickr");
             else if (e.ProgressPercentage == 100)
             {
-                this.HideMessageBOX();
+                this.HideMessageBox();
                 this.StopProgress("Photo posted to Flickr", true);
             }
         }
@@ -1804,7 +1804,7 @@ namespace Talrerex
 
         private void Label_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            this.HideMessageBOX();
+            this.HideMessageBox();
         }
 
         private void brdEffectHaze_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
