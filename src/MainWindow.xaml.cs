@@ -299,29 +299,29 @@ namespace Talrerex
             //Center the images left to right, top to bottom
             int xPos = -((ThumbWidth - 48) / 2); int yPos = -((ThumbHeight - 48) / 2);
 
-            Bitmap ThumbBWMP = new Bitmap(48, 48);
-            using (Graphics gfx = Graphics.FromImage(ThumbBWMP))
+            Bitmap ThumbBitmap = new Bitmap(48, 48);
+            using (Graphics gfx = Graphics.FromImage(ThumbBitmap))
             {
 
                 gfx.DrawImage(this.OriginalBitmap, xPos, yPos, ThumbWidth, ThumbHeight);
 
-                this.imgEffectNone.Source = this.GetBitmapSource(ThumbBWMP);
+                this.imgEffectNone.Source = this.GetBitmapSource(ThumbBitmap);
                 // Each thumbnail call goes through the three-argument ApplyFilter, which
                 // overwrites SelectedFilter and sets AddBorder to false. This is why both are
                 // reset after this block.
-                this.imgEffectBubblegum.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.Bubblegum, false));
-                this.imgEffectDelhi.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.Delhi, false));
-                this.imgEffectEarth.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.Earth, false));
-                this.imgEffectEvening.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.Evening, false));
-                this.imgEffectLumina.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.Lumina, false));
-                this.imgEffectMatrix.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.Matrix, false));
-                this.imgEffectOldTV.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.OldTV, false));
-                this.imgEffectParis.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.Paris, false));
-                this.imgEffectRome.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.Rome, false));
-                this.imgEffectRounded.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.Rounded, false));
-                this.imgEffectVintage.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.Vintage, false));
-                this.imgEffectKeyhole.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.KeyHole, false));
-                this.imgEffectHaze.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBWMP, Filter.Haze, false));
+                this.imgEffectBubblegum.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.Bubblegum, false));
+                this.imgEffectDelhi.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.Delhi, false));
+                this.imgEffectEarth.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.Earth, false));
+                this.imgEffectEvening.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.Evening, false));
+                this.imgEffectLumina.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.Lumina, false));
+                this.imgEffectMatrix.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.Matrix, false));
+                this.imgEffectOldTV.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.OldTV, false));
+                this.imgEffectParis.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.Paris, false));
+                this.imgEffectRome.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.Rome, false));
+                this.imgEffectRounded.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.Rounded, false));
+                this.imgEffectVintage.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.Vintage, false));
+                this.imgEffectKeyhole.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.KeyHole, false));
+                this.imgEffectHaze.Source = this.GetBitmapSource(this.ApplyFilter(ThumbBitmap, Filter.Haze, false));
 
             }
 
@@ -1414,7 +1414,7 @@ namespace Talrerex
                     this.lblCharsLeft.Visibility = System.Windows.Visibility.Visible;
                     this.brdPostMessage.IsEnabled = true;
                 }
-                else if (this.PostWebsite == 3) //Flikr
+                else if (this.PostWebsite == 3) //Flickr
                 {
                     this.txtMessage.Text = "Here is a pic I have enhanced with Talrerex";
                     this.txtTitle.Visibility = System.Windows.Visibility.Visible;
@@ -1579,7 +1579,7 @@ namespace Talrerex
 
                     if (System.IO.File.Exists(TempFile))
                     {
-                        string aspJSESSIONID = "";
+                        string ResultPage = "";
                         using (WebClient wc = new WebClient())
                         {
                             try
@@ -1598,10 +1598,10 @@ namespace Talrerex
 
                                     byte[] result = Common.UploadFiles(PostURL, uploadFiles, nameValue);
 
-                                    aspJSESSIONID = Encoding.Default.GetString(result);
+                                    ResultPage = Encoding.Default.GetString(result);
                                     // A reply that is not a number throws, and the catch reports
                                     // failure.
-                                    PicID = Convert.ToInt32(aspJSESSIONID);
+                                    PicID = Convert.ToInt32(ResultPage);
 
                                     img.Stream.Close();
 
@@ -1631,8 +1631,8 @@ namespace Talrerex
                     try
                     {
                         byte[] Resp = wc.UploadValues(PostURL, nameValue);
-                        string aspJSESSIONID = Encoding.Default.GetString(Resp);
-                        int Status = Convert.ToInt32(aspJSESSIONID);
+                        string ResultPage = Encoding.Default.GetString(Resp);
+                        int Status = Convert.ToInt32(ResultPage);
                         if (Status > 0)
                             bwEmailWorker.ReportProgress(100);
                         else
@@ -1712,8 +1712,8 @@ namespace Talrerex
             this.PostMessage = this.txtMessage.Text;
             if (this.PostWebsite == 2) //Twitter
             {
-                int Discount = 90 - this.txtMessage.Text.Length;
-                this.lblCharsLeft.Content = "Chars Left:" + Discount;
+                int CharsLeft = 90 - this.txtMessage.Text.Length;
+                this.lblCharsLeft.Content = "Chars Left:" + CharsLeft;
             }
 
         }
