@@ -415,7 +415,7 @@ namespace Talrerex
         {
             // The corner radius is 2.5% of the width, with a minimum of 10. Example: 800 gives 20,
             // and 300 gives 7.5, which rounds to 8 and is raised to 10.
-            int RoundCorners = Convert.ToInt32(Math.Round((double)(2.5 * bmp.Width) / 100, 0));
+            int RoundCorners = Convert.ToInt32(Math.Round(2.5 * bmp.Width / 100, 0));
             RoundCorners = Math.Max(RoundCorners, 10);
 
             // The border is 1% of the width, with a minimum of 10. Example: 800 gives 8, which is
@@ -1000,8 +1000,7 @@ namespace Talrerex
                 {
                     string AuthURL = "http://photoshare.example/fb.ashx?a=check&guid=" + this.UserGuid;
                     string CheckResp = wc.DownloadString(AuthURL);
-                    int CheckStatus = Convert.ToInt32(CheckResp);
-                    return CheckStatus;
+                    return Convert.ToInt32(CheckResp);
                 }
                 catch
                 {
@@ -1022,8 +1021,7 @@ namespace Talrerex
                     this.TwitterSession = this.TwitterSession + 1;
                     string AuthURL = "http://photoshare.example/twitter.ashx?a=check&guid=" + this.UserGuid + "&s="+this.TwitterSession;
                     string CheckResp = wc.DownloadString(AuthURL);
-                    int CheckStatus = Convert.ToInt32(CheckResp);
-                    return CheckStatus;
+                    return Convert.ToInt32(CheckResp);
                 }
                 catch
                 {
@@ -1042,8 +1040,7 @@ namespace Talrerex
                     this.FlickrSession = this.FlickrSession + 1;
                     string AuthURL = "http://www.photoshare.example/Flickr.ashx?a=check&guid=" + this.UserGuid + "&s=" + this.FlickrSession;
                     string CheckResp = wc.DownloadString(AuthURL);
-                    int CheckStatus = Convert.ToInt32(CheckResp);
-                    return CheckStatus;
+                    return Convert.ToInt32(CheckResp);
                 }
                 catch
                 {
@@ -1097,8 +1094,7 @@ namespace Talrerex
                                 img.ContentType = "image/jpeg";
                                 img.Stream = fs;
 
-                                UploadFile[] uploadFiles = new UploadFile[] { };
-                                uploadFiles = new UploadFile[] { img };
+                                UploadFile[] uploadFiles = new UploadFile[] { img };
 
                                 byte[] result = Common.UploadFiles(url, uploadFiles, QueryString);
 
@@ -1144,9 +1140,7 @@ namespace Talrerex
 
         private void PostToFB()
         {
-            int TempSelectedFilter = (int)this.SelectedFilter;
-
-            string PostURL = String.Format("http://photoshare.example/fb.ashx?a=post&guid={0}&p={1}&f={2}", this.UserGuid, this.PicID.ToString(), TempSelectedFilter.ToString());
+            string PostURL = String.Format("http://photoshare.example/fb.ashx?a=post&guid={0}&p={1}&f={2}", this.UserGuid, this.PicID, (int)this.SelectedFilter);
             string ResultPage = this.PostImage(PostURL);
 
             if (string.IsNullOrEmpty(ResultPage))
@@ -1247,9 +1241,7 @@ namespace Talrerex
 
         private void PostToTwitter()
         {
-            int TempSelectedFilter = (int)this.SelectedFilter;
-
-            string PostURL = String.Format("http://photoshare.example/Twitter.ashx?a=post&guid={0}&p={1}&f={2}", this.UserGuid, this.PicID.ToString(), TempSelectedFilter.ToString());
+            string PostURL = String.Format("http://photoshare.example/Twitter.ashx?a=post&guid={0}&p={1}&f={2}", this.UserGuid, this.PicID, (int)this.SelectedFilter);
             string ResultPage = this.PostImage(PostURL);
 
             if (string.IsNullOrEmpty(ResultPage))
@@ -1555,9 +1547,7 @@ namespace Talrerex
         /// </summary>
         private void PostByEmail(object EmailInput)
         {
-            int TempSelectedFilter = (int)this.SelectedFilter;
-
-            string PostURL = String.Format("http://photoshare.example/Email.ashx?a=post&guid={0}&p={1}&f={2}", this.UserGuid, this.PicID.ToString(), TempSelectedFilter.ToString());
+            string PostURL = String.Format("http://photoshare.example/Email.ashx?a=post&guid={0}&p={1}&f={2}", this.UserGuid, this.PicID, (int)this.SelectedFilter);
 
             NameValueCollection nameValue = (NameValueCollection)EmailInput;
 
@@ -1593,8 +1583,7 @@ namespace Talrerex
                                     img.ContentType = "image/jpeg";
                                     img.Stream = fs;
 
-                                    UploadFile[] uploadFiles = new UploadFile[] { };
-                                    uploadFiles = new UploadFile[] { img };
+                                    UploadFile[] uploadFiles = new UploadFile[] { img };
 
                                     byte[] result = Common.UploadFiles(PostURL, uploadFiles, nameValue);
 
@@ -1682,9 +1671,7 @@ namespace Talrerex
 
         void bwFlickr_DoWork(object sender, DoWorkEventArgs e)
         {
-            int TempSelectedFilter = (int)this.SelectedFilter;
-
-            string PostURL = String.Format("http://photoshare.example/Flickr.ashx?a=post&guid={0}&p={1}&f={2}", this.UserGuid, this.PicID.ToString(), TempSelectedFilter.ToString());
+            string PostURL = String.Format("http://photoshare.example/Flickr.ashx?a=post&guid={0}&p={1}&f={2}", this.UserGuid, this.PicID, (int)this.SelectedFilter);
             string ResultPage = this.PostImage(PostURL);
             if (string.IsNullOrEmpty(ResultPage))
                 this.bwFlickr.ReportProgress(0);
