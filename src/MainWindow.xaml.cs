@@ -582,7 +582,7 @@ namespace Talrerex
             {
                 this.SelectedFilter = Filter.None;
                 this.PicID = 0;
-                this.ShowBorderCheckBox(); ;
+                this.ShowBorderCheckBox();
                 this.imgPreview.Source = this.GetBitmapSource(this.OriginalBitmap);
             }
         }
@@ -1777,7 +1777,6 @@ namespace Talrerex
                 // Flickr needs a title, so posting is blocked while the title is empty.
                 if (string.IsNullOrEmpty(this.txtTitle.Text))
                 {
-                    this.brdPostMessage.IsEnabled = false;
                     this.brdPostMessage.IsEnabled = false;
                     return;
                 }
