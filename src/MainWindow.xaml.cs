@@ -1320,7 +1320,7 @@ namespace Talrerex
         /// StatusURL is cleared here, before the message box opens. PostMessageToFlickr does not
         /// clear it.
         /// </summary>
-        private void PostToFlickr()
+        private void ShowFlickrMessageBox()
         {
             this.PostWebsite = 3; //Flickr
             this.StatusURL = "";
@@ -1372,7 +1372,7 @@ namespace Talrerex
 
         private void Border_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
         {
-            this.PostToFlickr();
+            this.ShowFlickrMessageBox();
         }
 
         /// <summary>
